@@ -7,11 +7,18 @@
 #include <complex.h>
 #include <math.h>
 #include <stdlib.h>
+#include <string.h>
 
 #define FILTER_OK 0
 #define FILTER_BAD_INPUT 1
+#define FILTER_ABORTED 2
+
+/* The one scanner model PSF1 knows, and its PSF FWHM in mm (its spatial resolution). */
+static const char GEMINI_MODEL[] = "GEMINI";
+static const double GEMINI_PSF_FWHM_MM = 5.0;
 
 static const double PI = 3.14159265358979323846;
+static const double FWHM_PER_SIGMA = 2.3548;
 
 typedef struct
 {
@@ -48,7 +55,7 @@ static double transfer(const Transfer *t, double f, double v)
         return gaussian(t->sigmaMm, f);
     case 3:
     {
-        double p = gaussian(t->psfFWHMmm / 2.3548, f);
+        double p = gaussian(t->psfFWHMmm / FWHM_PER_SIGMA, f);
         double noise = t->noiseSpectrumLow
             + (t->noiseSpectrumHigh - t->noiseSpectrumLow) * (v < 1.0 ? v : 1.0);
         return p / (p * p + noise);
@@ -150,4 +157,85 @@ int Filter3D(const float *input, float *output, int width, int height, int frame
         filter_volume(input + s * stack, output + s * stack, width, height, depth, padding,
                       spacing, &t);
     return FILTER_OK;
+}
+
+int *InitAbortFlag(void)
+{
+    return calloc(1, sizeof(int));
+}
+
+void SetAbortFlag(int *abortFlag)
+{
+    *abortFlag = 1;
+}
+
+void ClearAbortFlag(int *abortFlag)
+{
+    *abortFlag = 0;
+}
+
+void FreeAbortFlag(int *abortFlag)
+{
+    free(abortFlag);
+}
+
+float *InitProgressPtr(void)
+{
+    return calloc(1, sizeof(float));
+}
+
+float GetProgressVal(const float *ptrProgress)
+{
+    return *ptrProgress;
+}
+
+void ResetProgressVal(float *ptrProgress)
+{
+    *ptrProgress = 0.0f;
+}
+
+void FreeProgressPtr(float *ptrProgress)
+{
+    free(ptrProgress);
+}
+
+/* Richardson-Lucy deconvolution with the model's Gaussian PSF; the model name has no terminator. */
+int PSF1(const float *inData, float *outData, int xdim, int ydim, int zdim, float slicethickmm,
+         float dmax, const char *manufactureModelName, int iter, float sieveblur,
+         const int *abortFlag, float *ptrProgress)
+{
+    if (xdim <= 0 || ydim <= 0 || zdim <= 0 || iter <= 0 || dmax <= 0.0f
+        || strncmp(manufactureModelName, GEMINI_MODEL, strlen(GEMINI_MODEL)) != 0)
+        return FILTER_BAD_INPUT;
+    Transfer psf = { .type = 2, .sigmaMm = GEMINI_PSF_FWHM_MM / FWHM_PER_SIGMA };
+    Transfer sieve = { .type = 2, .sigmaMm = sieveblur / FWHM_PER_SIGMA };
+    double spacing[3] = { dmax / xdim, dmax / ydim, slicethickmm };
+    size_t total = (size_t)xdim * ydim * zdim;
+    float *estimate = malloc(total * sizeof *estimate), *ratio = malloc(total * sizeof *ratio);
+    for (size_t i = 0; i < total; i++)
+        estimate[i] = inData[i] > 0.0f ? inData[i] : 0.0f;
+    int result = FILTER_OK;
+    for (int k = 0; k < iter; k++)
+    {
+        if (abortFlag && *abortFlag)
+        {
+            result = FILTER_ABORTED;
+            break;
+        }
+        filter_volume(estimate, ratio, xdim, ydim, zdim, 0, spacing, &psf);
+        for (size_t i = 0; i < total; i++)
+            ratio[i] = ratio[i] > 0.0f ? inData[i] / ratio[i] : 0.0f;
+        filter_volume(ratio, ratio, xdim, ydim, zdim, 0, spacing, &psf);
+        for (size_t i = 0; i < total; i++)
+            estimate[i] *= ratio[i];
+        if (sieveblur > 0.0f)
+            filter_volume(estimate, estimate, xdim, ydim, zdim, 0, spacing, &sieve);
+        if (ptrProgress)
+            *ptrProgress = 100.0f * (k + 1) / iter;
+    }
+    if (result == FILTER_OK)
+        memcpy(outData, estimate, total * sizeof *outData);
+    free(ratio);
+    free(estimate);
+    return result;
 }

@@ -129,5 +129,80 @@ namespace Zentevik.RennoZo.Algorithms.Post3DFilter.Tests
             Assert.NotEqual(0, FilterWrapper.Filter3DImage(Point(8, 8, 4), output, filterParameter, IntPtr.Zero, IntPtr.Zero));
             Assert.All(output, value => Assert.Equal(7.0f, value));
         }
+
+        static FilterParameter Psf1Volume()
+        {
+            FilterParameter filterParameter = SmallVolume(10);
+            filterParameter.Dmax = Columns * 2.0f;
+            filterParameter.SliceSpacingmm = 2.0f;
+            filterParameter.Iterations = 5;
+            return filterParameter;
+        }
+
+        static Single[] BlurredPoint()
+        {
+            FilterParameter blur = Psf1Volume();
+            blur.FilterType = 2;
+            blur.PixelSpacingXmm = blur.PixelSpacingYmm = 2.0f;
+            blur.Sigma_mm = 5.0f / 2.3548f;
+            return Filter(Point(8, 8, 4), blur);
+        }
+
+        [Fact]
+        public void Psf1RaisesThePeakKeepsTheSumAndReportsProgress()
+        {
+            Single[] blurred = BlurredPoint();
+            Single[] output = new Single[blurred.Length];
+            IntPtr abortFlag = FilterWrapper.InitAbortFlag();
+            IntPtr ptrProgress = FilterWrapper.InitProgressPtr();
+            try
+            {
+                Assert.Equal(0, FilterWrapper.Filter3DImage(blurred, output, Psf1Volume(), abortFlag, ptrProgress));
+                Assert.True(output.Max() > 2.0f * blurred.Max());
+                Assert.InRange(output.Sum(), 97.0, 103.0);
+                Assert.Equal(100.0f, FilterWrapper.GetProgressVal(ptrProgress));
+                FilterWrapper.ResetProgressVal(ptrProgress);
+                Assert.Equal(0.0f, FilterWrapper.GetProgressVal(ptrProgress));
+            }
+            finally
+            {
+                FilterWrapper.FreeAbortFlag(abortFlag);
+                FilterWrapper.FreeProgressPtr(ptrProgress);
+            }
+        }
+
+        [Fact]
+        public void Psf1StopsOnASetAbortFlagAndRunsOnceItIsCleared()
+        {
+            Single[] blurred = BlurredPoint();
+            Single[] output = new Single[blurred.Length];
+            IntPtr abortFlag = FilterWrapper.InitAbortFlag();
+            try
+            {
+                FilterWrapper.SetAbortFlag(abortFlag);
+                Assert.Equal(2, FilterWrapper.Filter3DImage(blurred, output, Psf1Volume(), abortFlag, IntPtr.Zero));
+                Assert.All(output, value => Assert.Equal(0.0f, value));
+                FilterWrapper.ClearAbortFlag(abortFlag);
+                Assert.Equal(0, FilterWrapper.Filter3DImage(blurred, output, Psf1Volume(), abortFlag, IntPtr.Zero));
+                Assert.True(output.Max() > 0.0f);
+            }
+            finally
+            {
+                FilterWrapper.FreeAbortFlag(abortFlag);
+            }
+        }
+
+        [Theory]
+        [InlineData(0.0f, "GEMINI")]
+        [InlineData(32.0f, "UNKNOWN")]
+        public void Psf1WithoutDmaxOrWithAnUnknownModelReturnsNonzeroAndWritesNothing(float dmax, string model)
+        {
+            FilterParameter filterParameter = Psf1Volume();
+            filterParameter.Dmax = dmax;
+            filterParameter.ManufacturersModelName = model;
+            Single[] output = Enumerable.Repeat(7.0f, Columns * Rows * Slices).ToArray();
+            Assert.NotEqual(0, FilterWrapper.Filter3DImage(BlurredPoint(), output, filterParameter, IntPtr.Zero, IntPtr.Zero));
+            Assert.All(output, value => Assert.Equal(7.0f, value));
+        }
     }
 }
