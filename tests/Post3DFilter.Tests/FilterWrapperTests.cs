@@ -50,10 +50,9 @@ namespace Zentevik.RennoZo.Algorithms.Post3DFilter.Tests
         [Fact]
         public void Filter3DImageWithNullModelNameThrowsBeforePsf1()
         {
-            FilterParameter filterParameter = new FilterParameter();
-            filterParameter.FilterType = 10;
+            FilterParameter filterParameter = SmallVolume(10);
             filterParameter.ManufacturersModelName = null;
-            Single[] image = new Single[filterParameter.Columns * filterParameter.Rows * filterParameter.Slices];
+            Single[] image = Point(8, 8, 4);
             Assert.Throws<NullReferenceException>(() =>
                 FilterWrapper.Filter3DImage(image, image, filterParameter, IntPtr.Zero, IntPtr.Zero));
         }
