@@ -64,14 +64,13 @@ namespace Zentevik.RennoZo.Algorithms.Post3DFilter
         public static Int32 Filter3DImage(Single[] inImage, Single[] outImage, FilterParameter filterParameter,
                                             IntPtr abortFlag, IntPtr ptrProgress)
         {
-            Int32 returnVal = 0;
             // Filter type 10 is routed to PSF1, which takes no pixel spacing, segment count or
             // band-pass settings; every other type goes to Filter3D.
             if (filterParameter.FilterType == 10)
             {
                 // Throws NullReferenceException if ManufacturersModelName is null. The char array
                 // has no terminator added here.
-                returnVal = PSF1(inImage, outImage, filterParameter.Columns, filterParameter.Rows, filterParameter.Slices,
+                return PSF1(inImage, outImage, filterParameter.Columns, filterParameter.Rows, filterParameter.Slices,
                                 filterParameter.SliceSpacingmm, filterParameter.Dmax, filterParameter.ManufacturersModelName.ToCharArray(),
                                 filterParameter.Iterations, filterParameter.Sieveblur, abortFlag, ptrProgress);
             }
@@ -79,7 +78,7 @@ namespace Zentevik.RennoZo.Algorithms.Post3DFilter
             {
                 // The argument order must follow the Filter3D declaration exactly, because
                 // mismatched floats and ints are not caught at compile time.
-                returnVal = Filter3D(inImage, outImage, filterParameter.Columns, filterParameter.Rows, filterParameter.Slices,
+                return Filter3D(inImage, outImage, filterParameter.Columns, filterParameter.Rows, filterParameter.Slices,
                                         filterParameter.NSegments, filterParameter.PixelSpacingXmm, filterParameter.PixelSpacingYmm,
                                         filterParameter.SliceSpacingmm, filterParameter.FilterType, filterParameter.FilterCutoff,
                                         filterParameter.FilterOrder, filterParameter.Sigma_mm, filterParameter.PsfFWHMmm,
@@ -87,8 +86,6 @@ namespace Zentevik.RennoZo.Algorithms.Post3DFilter
                                         filterParameter.BandpassFreqLow, filterParameter.BandpassFreqHigh,
                                         filterParameter.TransitionBandwidth, filterParameter.BandStopFlag, filterParameter.PaddingXY);
             }
-
-            return returnVal;
         }
 
         /// <summary>
